@@ -1,6 +1,7 @@
 namespace SelbeBex.Server
 {
     using SelbeBex.Common;
+    using System.IO;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -28,11 +29,11 @@ namespace SelbeBex.Server
                 using (NetworkStream stream = _client.GetStream())
                 {
                     stream.Write(buffer, 0, buffer.Length);
-                    buffer = new byte[0x5000];
-                    // One Read takes whatever has arrived, at most 0x5000 bytes, so a longer reply
-                    // is cut off.
-                    int size = stream.Read(buffer, 0, buffer.Length);
-                    string text = Encoding.UTF8.GetString(buffer, 0, size);
+                    // The server closes the connection after its reply, so the reply is read to
+                    // the end.
+                    MemoryStream reply = new MemoryStream();
+                    stream.CopyTo(reply);
+                    string text = Encoding.UTF8.GetString(reply.ToArray());
                     data = text;
                 }
                 return data;

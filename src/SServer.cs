@@ -1,7 +1,9 @@
 namespace SelbeBex.Server
 {
+    using SelbeBex.Common;
     using SelbeBex.Search;
     using System.Globalization;
+    using System.IO;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -59,13 +61,19 @@ namespace SelbeBex.Server
                     ProcessClient(client, search);
                 }
             }
-            catch (SocketException)
+            catch (SocketException error)
             {
+                // A failure to bind or accept is written out; the interruption that StopListening
+                // causes in a blocked accept is not.
+                if (error.SocketErrorCode != SocketError.Interrupted)
+                {
+                    Function.WriteError(error.Message);
+                }
             }
             finally
             {
-                // Once the loop ends, the listener is stopped, including when a SocketException is
-                // swallowed.
+                // Once the loop ends, the listener is stopped, including when a SocketException ends
+                // it.
                 StopListening();
             }
         }
@@ -108,13 +116,17 @@ namespace SelbeBex.Server
                     }
                     catch
                     {
+                        // A failed or timed-out read ends the connection with no reply.
+                        return;
                     }
-                    // The search delegate passed in is not used here; the query goes straight to
-                    // Program.Do.
-                    string msg = Program.Do((sb.ToString())).ToString(CultureInfo.InvariantCulture);
+                    string msg = search((sb.ToString())).ToString(CultureInfo.InvariantCulture);
                     data = Encoding.UTF8.GetBytes(msg);
                     stream.Write(data, 0, data.Length);
                 }
+            }
+            catch (IOException)
+            {
+                // A client that is gone before its reply is written ends only its own connection.
             }
             finally
             {

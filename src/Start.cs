@@ -36,6 +36,7 @@ namespace SelbeBex.Server
         private static void Init(int num)
         {
             SelbeBex.Search.Program.Init();
+            search = SelbeBex.Search.Program.Do;
             Num = num;
             Server = new SServer[Num];
             for (int i = 0; i < Num; i++)

@@ -2,7 +2,10 @@ namespace SelbeBex.Tests
 {
     using SelbeBex.Search;
     using SelbeBex.Server;
+    using System;
+    using System.IO;
     using System.Net;
+    using System.Net.Sockets;
     using System.Threading;
     using Xunit;
 
@@ -27,8 +30,35 @@ namespace SelbeBex.Tests
             Thread thread = new Thread(Start.Beigin) { IsBackground = true };
             thread.Start();
             Assert.Equal("Cherry pie with a lattice top", Ask(5000, "cherry"));
+            // A client that resets the connection before its reply leaves the server answering.
+            TcpClient gone = new TcpClient();
+            gone.Connect(IPAddress.Loopback, 5000);
+            gone.GetStream().Write(new byte[] { (byte)'p', (byte)'i', (byte)'e' }, 0, 3);
+            gone.LingerState = new LingerOption(true, 0);
+            gone.Close();
+            Assert.Equal("Cherry pie with a lattice top", Ask(5000, "cherry"));
             Start.Server[0].StopListening();
             Assert.True(thread.Join(5000));
+        }
+
+        [Fact]
+        public void BeiginReportsPortInUse()
+        {
+            TcpListener taken = new TcpListener(IPAddress.Loopback, 5000);
+            taken.Start();
+            StringWriter error = new StringWriter();
+            TextWriter standardError = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                Start.Beigin();
+            }
+            finally
+            {
+                Console.SetError(standardError);
+                taken.Stop();
+            }
+            Assert.NotEqual("", error.ToString());
         }
 
         [Fact]
@@ -45,6 +75,29 @@ namespace SelbeBex.Tests
         public void ClientReturnsEmptyWhenNothingListens()
         {
             Assert.Equal("", new SClient(IPAddress.Loopback, 4999).ConnectToServer("apple"));
+        }
+
+        [Fact]
+        public void ClientReturnsReplySentInParts()
+        {
+            TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            Thread answer = new Thread(() =>
+            {
+                using (TcpClient client = peer.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    stream.Read(new byte[16], 0, 16);
+                    stream.Write(new byte[] { (byte)'a', (byte)'b' }, 0, 2);
+                    Thread.Sleep(200);
+                    stream.Write(new byte[] { (byte)'c' }, 0, 1);
+                }
+            });
+            answer.Start();
+            int port = ((IPEndPoint)peer.LocalEndpoint).Port;
+            Assert.Equal("abc", new SClient(IPAddress.Loopback, port).ConnectToServer("q"));
+            answer.Join();
+            peer.Stop();
         }
     }
 }
