@@ -58,7 +58,7 @@ namespace SelbeBex.Search
         {
             if (args.Length == 0)
             {
-                Start.Beigin();
+                Start.Begin();
                 return;
             }
             new Start().Init(int.Parse(args[0]), Init, Do);

@@ -57,7 +57,7 @@ namespace SelbeBex.Server
             server.Listen(search);
 
         }
-        public static void Beigin()
+        public static void Begin()
         {
             // Runs a single server on port 5000.
             Init(1);

@@ -25,9 +25,9 @@ namespace SelbeBex.Tests
         }
 
         [Fact]
-        public void BeiginAnswersOnPort5000()
+        public void BeginAnswersOnPort5000()
         {
-            Thread thread = new Thread(Start.Beigin) { IsBackground = true };
+            Thread thread = new Thread(Start.Begin) { IsBackground = true };
             thread.Start();
             Assert.Equal("Cherry pie with a lattice top", Ask(5000, "cherry"));
             // A client that resets the connection before its reply leaves the server answering.
@@ -42,7 +42,7 @@ namespace SelbeBex.Tests
         }
 
         [Fact]
-        public void BeiginReportsPortInUse()
+        public void BeginReportsPortInUse()
         {
             TcpListener taken = new TcpListener(IPAddress.Loopback, 5000);
             taken.Start();
@@ -51,7 +51,7 @@ namespace SelbeBex.Tests
             Console.SetError(error);
             try
             {
-                Start.Beigin();
+                Start.Begin();
             }
             finally
             {
