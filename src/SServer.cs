@@ -1,8 +1,6 @@
 namespace SelbeBex.Server
 {
     using SelbeBex.Common;
-    using SelbeBex.Search;
-    using System.Globalization;
     using System.IO;
     using System.Net;
     using System.Net.Sockets;
@@ -119,7 +117,7 @@ namespace SelbeBex.Server
                         // A failed or timed-out read ends the connection with no reply.
                         return;
                     }
-                    string msg = search((sb.ToString())).ToString(CultureInfo.InvariantCulture);
+                    string msg = search(sb.ToString());
                     data = Encoding.UTF8.GetBytes(msg);
                     stream.Write(data, 0, data.Length);
                 }
