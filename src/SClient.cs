@@ -33,8 +33,7 @@ namespace SelbeBex.Server
                     // the end.
                     MemoryStream reply = new MemoryStream();
                     stream.CopyTo(reply);
-                    string text = Encoding.UTF8.GetString(reply.ToArray());
-                    data = text;
+                    data = Encoding.UTF8.GetString(reply.ToArray());
                 }
                 return data;
             }
