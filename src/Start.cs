@@ -1,7 +1,6 @@
 namespace SelbeBex.Server
 {
     using SelbeBex.Common;
-    using SelbeBex.Search;
     using System;
     using System.Net;
     using System.Threading;
@@ -26,7 +25,7 @@ namespace SelbeBex.Server
                 Console.Write("        第" + (i + 1) + "服务程序正在启动[端口:" + (5000 + i) + "]...");
                 // Listen blocks in its accept loop, so each server runs on a pool thread and this
                 // loop returns after queuing all of them.
-                ThreadPool.QueueUserWorkItem(new WaitCallback(setUP), Server[i]);
+                ThreadPool.QueueUserWorkItem(setUP, Server[i]);
                 // "[OK]" is printed once the work item is queued, before the listener has bound
                 // its port.
                 Function.WriteInfo("[OK]");
