@@ -14,10 +14,10 @@ namespace SelbeBex.Server
         private bool _onListening;
         private static readonly object SyncRoot = new object();
 
-        public SServer(IPAddress add, int port)
+        public SServer(IPAddress address, int port)
         {
             _onListening = false;
-            Address = add;
+            Address = address;
             Port = port;
         }
 
